@@ -92,12 +92,6 @@ namespace FXMS
 			this.ResumeLayout(false);
 		}
 
-		public delegate void						MenuEventHandler();
-		public delegate void						CommandKeyEventHandler();
-		public delegate void						HexKeyEventHandler(byte key);
-		public delegate void						MoveFormEventHandler(int moveX, int moveY);
-		public delegate void						GetMenuStateEventHandler(ref bool load_save_enable, ref bool volume_enable);
-
 		public event MenuEventHandler				MenuHelpEvent;
 		public event MenuEventHandler				MenuVersionEvent;
 		public event MenuEventHandler				MenuWatchRegisterEvent;

@@ -137,4 +137,51 @@ namespace FXMS
 			return address.ToString("X2");
 		}
 	}
+
+	/// <summary>
+	/// Converts between the string shown in the watch windows' PropertyGrid and a value, through the
+	/// explicit string operator of the type; a string out of range is refused by its exception.
+	/// </summary>
+	public abstract class HexConverter : TypeConverter
+	{
+		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+		{
+			return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+		}
+
+		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+		{
+			if(value is string)
+			{
+				return FromString((string)value);
+			}
+			return base.ConvertFrom(context, culture, value);
+		}
+
+		protected abstract object FromString(string source);
+	}
+
+	public class WordConverter : HexConverter
+	{
+		protected override object FromString(string source)
+		{
+			return (Word)source;
+		}
+	}
+
+	public class BitConverter : HexConverter
+	{
+		protected override object FromString(string source)
+		{
+			return (Bit)source;
+		}
+	}
+
+	public class AddressConverter : HexConverter
+	{
+		protected override object FromString(string source)
+		{
+			return (Address)source;
+		}
+	}
 }
