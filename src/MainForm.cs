@@ -659,7 +659,7 @@ namespace FXMS
 		protected override void OnClosed(System.EventArgs e)
 		{
 			base.OnClosed(e);
-			System.Windows.Forms.Application.Exit();
+			System.Windows.Forms.Application.ExitThread();
 		}
 
 		private void this_menuItemHelp(object sender, System.EventArgs e)

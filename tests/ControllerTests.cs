@@ -25,6 +25,8 @@ namespace FXMS.Tests
 		public void Stop()
 		{
 			board.Close();
+			Environment.CurrentDirectory = Path.GetTempPath();
+			Directory.Delete(board.Folder, true);
 		}
 
 		[Test]
@@ -176,13 +178,16 @@ namespace FXMS.Tests
 		{
 			Board.Call(board.Controller, "mainform_menuItemWatchMemory");
 			((WaveSound)Board.Get(board.Controller, "waveSound")).Volume = 3;
+			board.Form.Left += 30;
+			System.Drawing.Point place = board.Form.DesktopLocation;
 			board.Close();
-			Assert.IsTrue(File.Exists(Path.Combine(board.Folder, "FXMS.xml")));
+			Assert.IsTrue(File.Exists(Path.Combine(board.Folder, "FXMS.xml")), "xml");
 
 			board = new Board(board.Folder);
-			Assert.IsTrue(((Form)Board.Get(board.Controller, "watchFormMemory")).Visible);
+			Assert.IsTrue(((Form)Board.Get(board.Controller, "watchFormMemory")).Visible, "memory watch");
 			Assert.IsFalse(((Form)Board.Get(board.Controller, "watchFormRegister")).Visible);
 			Assert.AreEqual(3, ((WaveSound)Board.Get(board.Controller, "waveSound")).Volume);
+			Assert.AreEqual(place, board.Form.DesktopLocation);
 		}
 
 		[Test]

@@ -38,6 +38,7 @@ namespace FXMS.Tests
 
 			File.WriteAllText(Path.Combine(folder, "bad.fxp"), "not a program");
 			Assert.Catch(() => loaded.Load(Path.Combine(folder, "bad.fxp")));
+			Directory.Delete(folder, true);
 		}
 
 		[Test]

@@ -27,6 +27,12 @@ namespace FXMS.Tests
 			Assert.IsTrue(sound.DeviceReady);
 		}
 
+		[TearDown]
+		public void Close()
+		{
+			Directory.Delete(Path.GetDirectoryName(file), true);
+		}
+
 		public static short[] Samples(string file, long from)
 		{
 			byte[] bytes = File.ReadAllBytes(file);
