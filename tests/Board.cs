@@ -163,6 +163,9 @@ namespace FXMS.Tests
 			Press(RESET);
 			WaitFor(() => RunMode == Controller.RUNMODE_MONITOR);
 			Call(Form, "this_menuItemExit", null, EventArgs.Empty);
+			// The window's close ends the message loop as in Main: this loop takes that end, so that
+			// the next dialog on this thread does not.
+			Application.Run();
 		}
 	}
 }
