@@ -19,7 +19,7 @@ $(BIN)/lib%.so: stubs/%.c
 	mkdir -p $(BIN)
 	gcc -shared -fPIC -O2 -Wall -o $@ $< -lpthread
 
-$(BIN)/FXMS.exe.config: stubs/FXMS.exe.config
+$(BIN)/FXMS.exe.config: FXMS.exe.config
 	mkdir -p $(BIN)
 	cp $< $@
 

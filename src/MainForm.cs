@@ -81,6 +81,7 @@ namespace FXMS
 		{
 			this.SuspendLayout();
 			this.AutoScaleBaseSize	= new System.Drawing.Size(5, 12);
+			this.AutoScale			= false;
 			this.ClientSize			= new System.Drawing.Size(442, 305);
 			this.FormBorderStyle	= System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.MaximizeBox		= false;
@@ -447,6 +448,7 @@ namespace FXMS
 														this.menuItemExit
 													}
 												);
+				this.ContextMenu.Popup += delegate { this.OnMenuStart(System.EventArgs.Empty); };
 			}
 
 			// Mouse event handlers.

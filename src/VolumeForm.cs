@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace FXMS
 {
 	/// <summary>
-	/// ボリューム設定のダイアログです。テストは選んだ音量でクリック音を鳴らし、OK で閉じたときだけ
-	/// DialogResult.OK を返します。
+	/// ボリューム設定のダイアログです。スライダーを動かすかテストを押すと選んだ音量でクリック音を鳴らし、
+	/// OK で閉じたときだけ DialogResult.OK を返します。
 	/// </summary>
 	public class VolumeForm : System.Windows.Forms.Form
 	{
@@ -18,6 +18,7 @@ namespace FXMS
 			this.trackBar = new System.Windows.Forms.TrackBar();
 			this.trackBar.Maximum = WaveSound.MAX_VOLUME;
 			this.trackBar.SetBounds(8, 8, 232, 45);
+			this.trackBar.Scroll += new EventHandler(buttonTest_Click);
 			Button buttonTest = new Button();
 			buttonTest.Text = "テスト(&T)";
 			buttonTest.SetBounds(8, 60, 72, 24);

@@ -45,6 +45,7 @@ namespace FXMS
 			// WatchForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 12);
+			this.AutoScale = false;
 			this.ClientSize = new System.Drawing.Size(184, 318);
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
 																		  this.propertyGrid});

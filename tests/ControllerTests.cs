@@ -72,6 +72,32 @@ namespace FXMS.Tests
 		}
 
 		[Test]
+		public void MenuGreysLoadAndSaveWhileAProgramRuns()
+		{
+			board.Enter(SHOW5);
+			board.Run(0);
+			Assert.IsTrue(Board.WaitFor(() => board.RunMode == Controller.RUNMODE_RUN0));
+			CollectionAssert.AreEqual(new bool[] { false, false }, OpenMenu());
+			board.Press(Board.RESET);
+			Assert.IsTrue(Board.WaitFor(() => board.RunMode == Controller.RUNMODE_MONITOR));
+			CollectionAssert.AreEqual(new bool[] { true, true }, OpenMenu());
+		}
+
+		/// <summary>
+		/// Opens the right-click menu as the mouse does and tells whether ロード and セーブ can be
+		/// chosen; it is closed again once it shows.
+		/// </summary>
+		private bool[] OpenMenu()
+		{
+			ContextMenu menu = board.Form.ContextMenu;
+			EventHandler close = delegate { board.Form.BeginInvoke(new MethodInvoker(() => Board.Call(menu, "Hide"))); };
+			menu.Popup += close;
+			menu.Show(board.Form, new System.Drawing.Point(10, 10));
+			menu.Popup -= close;
+			return new bool[] { ((MenuItem)Board.Get(board.Form, "menuItemLoad")).Enabled, ((MenuItem)Board.Get(board.Form, "menuItemSave")).Enabled };
+		}
+
+		[Test]
 		public void StepModeShowsThePcAndIncrRunsOneInstruction()
 		{
 			board.Enter(SHOW5);
@@ -180,34 +206,38 @@ namespace FXMS.Tests
 			((WaveSound)Board.Get(board.Controller, "waveSound")).Volume = 3;
 			board.Form.Left += 30;
 			System.Drawing.Point place = board.Form.DesktopLocation;
+			System.Drawing.Size size = ((Form)Board.Get(board.Controller, "watchFormMemory")).Size;
 			board.Close();
 			Assert.IsTrue(File.Exists(Path.Combine(board.Folder, "FXMS.xml")), "xml");
 
 			board = new Board(board.Folder);
 			Assert.IsTrue(((Form)Board.Get(board.Controller, "watchFormMemory")).Visible, "memory watch");
+			Assert.AreEqual(size, ((Form)Board.Get(board.Controller, "watchFormMemory")).Size, "a watch window keeps its saved size");
 			Assert.IsFalse(((Form)Board.Get(board.Controller, "watchFormRegister")).Visible);
 			Assert.AreEqual(3, ((WaveSound)Board.Get(board.Controller, "waveSound")).Volume);
 			Assert.AreEqual(place, board.Form.DesktopLocation);
 		}
 
 		[Test]
-		public void VolumeDialogTestsTheLevelAndOnlyOkKeepsIt()
+		public void VolumeDialogPlaysTheSliderLevelAndOnlyOkKeepsIt()
 		{
 			WaveSound sound = (WaveSound)Board.Get(board.Controller, "waveSound");
-			byte before = sound.Volume;
+			byte before = sound.Volume, moved = (byte)(before + 3);
 			foreach(DialogResult answer in new DialogResult[] { DialogResult.Cancel, DialogResult.OK })
 			{
 				long heard = board.Heard;
 				board.Dialog(() => Board.Call(board.Controller, "mainform_menuItemVolume"), f =>
 				{
 					Assert.AreEqual(before, ((VolumeForm)f).Volume);
-					((VolumeForm)f).Volume = 2;
-					f.Controls.OfType<Button>().First(b => b.Text.StartsWith("テスト")).PerformClick();
+					// The slider moved three steps up by its keys, so the loudest click is the last.
+					TrackBar slider = f.Controls.OfType<TrackBar>().First();
+					for(int i = 0; i < 3; i++) Board.Call(slider, "OnKeyDown", new KeyEventArgs(Keys.Right));
+					if(answer == DialogResult.Cancel) f.Controls.OfType<Button>().First(b => b.Text.StartsWith("テスト")).PerformClick();
 					f.DialogResult = answer;
 				});
 				short[] click = SoundTests.Samples(board.SoundFile, heard);
-				Assert.AreEqual(short.MaxValue / 2 * 2 / WaveSound.MAX_VOLUME, click.Max(s => Math.Abs((int)s)), "Test clicks at the chosen level");
-				Assert.AreEqual(answer == DialogResult.OK ? 2 : before, sound.Volume);
+				Assert.AreEqual(short.MaxValue / 2 * moved / WaveSound.MAX_VOLUME, click.Max(s => Math.Abs((int)s)), "the slider's level is heard at once");
+				Assert.AreEqual(answer == DialogResult.OK ? moved : before, sound.Volume);
 			}
 		}
 
