@@ -318,8 +318,8 @@ namespace FXMS {
 		//---------------------------------------------
 		private void mainform_menuItemVolume() {
 			volumeForm.Volume = waveSound.Volume;
-			// The old volume is kept because the Test button changes the live volume; it is
-			// restored when the dialog is not closed with OK.
+			// The old volume is kept because the slider and the Test button change the live
+			// volume; it is restored when the dialog is not closed with OK.
 			byte volume = waveSound.Volume;
 			if (volumeForm.ShowDialog() != DialogResult.OK) waveSound.Volume = volume;
 		}

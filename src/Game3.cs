@@ -156,7 +156,7 @@ namespace FXMS
 					// キー入力待ち
 					Thread.Sleep(1);
 				}
-				while(keyCode == 0x0 && !doneFlag);
+				while((keyCode == 0x0 || keyCode == 0xF) && !doneFlag);
 
 				// Keys 0 and F are not answers, so the wait continues.
 				if(keyCode != 0x0 && keyCode != 0xF)

@@ -51,7 +51,7 @@ namespace FXMS
 							{
 								regioned = false;
 								r.X = start + offsetX;
-								r.Width = x - start + 1;
+								r.Width = x - start;
 								path.AddRectangle(r);
 							}
 						}

@@ -27,8 +27,10 @@ namespace FXMS
         }
         /// <summary>
         /// GetMaskRegion adds sizeof this struct and sizeof BITMAPINFOHEADER to find the pixel
-        /// data, so the field types and order here decide that offset.
+        /// data, so the field types and order here decide that offset. Packed to 2 bytes, as in
+        /// the file, it is 14 bytes long.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 2)]
         public struct BITMAPFILEHEADER
 		{
 			public ushort bfType;

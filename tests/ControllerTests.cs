@@ -122,6 +122,21 @@ namespace FXMS.Tests
 		}
 
 		[Test]
+		public void ToneGameWaitsPastKeyFForTheAnswer()
+		{
+			board.Run(0xB);
+			Assert.IsTrue(Board.WaitFor(() => board.Digit.On), "the first question has played");
+			board.Press(Board.HEX[0xF]);
+			DateTime end = DateTime.Now.AddMilliseconds(600);
+			Board.WaitFor(() => DateTime.Now > end);
+			bool waiting = board.Digit.On;
+			// 再起動 ends the game, which RESET does not do during play.
+			board.Dialog(() => Board.Call(board.Controller, "mainform_menuItemReboot"), f => f.BeginInvoke(new MethodInvoker(f.Close)));
+			Assert.IsTrue(Board.WaitFor(() => board.RunMode == Controller.RUNMODE_MONITOR));
+			Assert.IsTrue(waiting, "F is no answer, so the question is not played again");
+		}
+
+		[Test]
 		public void TimerGameTicksDownAndEndsInTheMonitor()
 		{
 			board.Enter("001");

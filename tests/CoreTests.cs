@@ -7,8 +7,8 @@ using NUnit.Framework;
 namespace FXMS.Tests
 {
 	/// <summary>
-	/// The rules the jobs rest on: memory, the converters, the Mp1312 instructions stepped as the
-	/// STEP modes do, and a game's count.
+	/// The rules the jobs rest on: memory, the converters, the window's mask, the Mp1312
+	/// instructions stepped as the STEP modes do, and a game's count.
 	/// </summary>
 	[TestFixture]
 	public class CoreTests
@@ -148,6 +148,16 @@ namespace FXMS.Tests
 			cpu.Step();
 			Assert.AreEqual(0x08, cpu.Lamps);
 			cpu.Mp.Stop();
+		}
+
+		[Test]
+		public void MaskRegionCoversTheBlackPixels()
+		{
+			System.Drawing.Bitmap mask = new System.Drawing.Bitmap(3, 1, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+			mask.SetPixel(0, 0, System.Drawing.Color.White);
+			mask.SetPixel(1, 0, System.Drawing.Color.Black);
+			mask.SetPixel(2, 0, System.Drawing.Color.White);
+			Assert.IsTrue(Utility.GetMaskRegion(mask, 10, 20).IsVisible(11, 20));
 		}
 
 		[Test]
