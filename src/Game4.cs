@@ -80,8 +80,8 @@ namespace FXMS
 			{
 				UpdateHexLedEvent(0, false);
 				CreateQuestion();
-				int internal1 = 0;
-				int internal2 = 0;
+				int litTime = 0;
+				int gapTime = 0;
 
 				do
 				{
@@ -91,29 +91,29 @@ namespace FXMS
 					while(!keyFlag && !stopFlag)
 					Thread.Sleep(100);
 
-					// Keys 0, 4, 8 and C choose the level; internal1 sets the lit time and
-					// internal2 the gap, both times 5 ms, e.g. 250 gives 1250 ms.
+					// Keys 0, 4, 8 and C choose the level; litTime and gapTime count steps of
+					// 5 ms, e.g. 250 gives 1250 ms.
 					switch(keyCode)
 					{
 						case 0x0:
-							internal1 = 250;
-							internal2 = 200;
+							litTime = 250;
+							gapTime = 200;
 							break;
 						case 0x4:
-							internal1 = 230;
-							internal2 = 195;
+							litTime = 230;
+							gapTime = 195;
 							break;
 						case 0x8:
-							internal1 = 180;
-							internal2 = 195;
+							litTime = 180;
+							gapTime = 195;
 							break;
 						case 0xC:
-							internal1 = 90;
-							internal2 = 185;
+							litTime = 90;
+							gapTime = 185;
 							break;
 					}
-					// Any other key leaves internal1 at zero and waits for another key.
-					if(internal1 != 0)
+					// Any other key leaves litTime at zero and waits for another key.
+					if(litTime != 0)
 					{
 						PlaySoundEvent(WaveSound.Type.CLICK);
 						break;
@@ -137,7 +137,7 @@ namespace FXMS
 					UpdateBinLedEvent((byte)Math.Pow(2, question[i]), true);
 					keyFlag = false;
 					endTime = DateTime.Now;
-					endTime = endTime.AddMilliseconds(internal1 * 5);
+					endTime = endTime.AddMilliseconds(litTime * 5);
 					while(endTime.CompareTo(DateTime.Now) > 0 && !stopFlag)
 					{
 						if(keyFlag)
@@ -160,7 +160,7 @@ namespace FXMS
 					}
 					UpdateBinLedEvent(0, false);
 					endTime = DateTime.Now;
-					endTime = endTime.AddMilliseconds(internal2 * 5);
+					endTime = endTime.AddMilliseconds(gapTime * 5);
 					do
 					{
 						// ウェイト

@@ -94,16 +94,16 @@ namespace FXMS {
 		/// </summary>
 		private void DoOperation() {
 			do {
-				byte totalTotal = 0;	//マジカルランプ　得点
+				byte totalMagical = 0;	//マジカルランプ　得点
 				byte totalPlayer = 0;	//プレイヤーランプ　得点
 				// The ball starts on bit 6. Six steps in either direction reach bit 0 or bit 6
 				// again, so the position stays within the eight binary LEDs.
-				byte balPosition = 6;
+				byte ballPosition = 6;
 				bool positiveFlag = false;
 
 				do {
 					// 開始合図
-					UpdateBinLedEvent( (byte)Math.Pow(2, balPosition), true);
+					UpdateBinLedEvent( (byte)Math.Pow(2, ballPosition), true);
 
 					// キー入力待ち
 					ushort keyWait;
@@ -136,9 +136,9 @@ namespace FXMS {
 
 						for(int countIndex = 0; countIndex < 6; countIndex++) {
 							// 位置情報更新
-							balPosition = (byte)(positiveFlag ? (balPosition+1) : (balPosition-1));
+							ballPosition = (byte)(positiveFlag ? (ballPosition+1) : (ballPosition-1));
 							// 移動
-							UpdateBinLedEvent( (byte)Math.Pow(2, balPosition), true);
+							UpdateBinLedEvent( (byte)Math.Pow(2, ballPosition), true);
 							DateTime nextTime = DateTime.Now;
 							nextTime = nextTime.AddMilliseconds(sleepTime);
 							bool soundFlag = true;
@@ -190,24 +190,24 @@ namespace FXMS {
 							// Direction has already been flipped, so positiveFlag now names the
 							// side that scores.
 							if(positiveFlag) totalPlayer += 1;
-							else totalTotal += 1;
+							else totalMagical += 1;
 							// The ERRS sound plays only for a point that does not end the match;
 							// the final point is followed by ENDS instead.
-							if(totalPlayer >= 7 || totalTotal >= 7) break;
+							if(totalPlayer >= 7 || totalMagical >= 7) break;
 
 							PlaySoundEvent(WaveSound.Type.ERRS);
 							break;
 						}
 					}
 				}
-				while(!stopFlag && totalTotal < 7 && totalPlayer < 7);
+				while(!stopFlag && totalMagical < 7 && totalPlayer < 7);
 				if(stopFlag)	break;		// 中断処理
 
 				// ゲーム終了
 				PlaySoundEvent(WaveSound.Type.ENDS);
-				// Upper nibble shows totalPlayer and lower nibble shows totalTotal. For example, 7
+				// Upper nibble shows totalPlayer and lower nibble shows totalMagical. For example, 7
 				// to 3 displays 0x73. Both values are at most 7, so they fit.
-				UpdateBinLedEvent( (byte)((totalPlayer<<4) | totalTotal), true);
+				UpdateBinLedEvent( (byte)((totalPlayer<<4) | totalMagical), true);
 				resetFlag = false;	// リセットフラグ解消
 				doneFlag = true;	// ゲーム終了フラグ設定
 				// RUNキーが押された or リセットされた時点で終了

@@ -114,22 +114,22 @@ namespace FXMS
 
 		private void InitializeMyComponent(System.Drawing.Point location)
 		{
-			int	realWidth;
-			int realHeight;
+			int	clientOffsetX;
+			int clientOffsetY;
 
 			// The screen offset of client point (0,0) gives the width of the border and title bar.
 			// The mask region is shifted by it so that the shape lines up with the background
 			// image.
 			System.Drawing.Point	pos = this.PointToScreen(new System.Drawing.Point(0, 0));
-			realWidth	= pos.X - this.Left;
+			clientOffsetX	= pos.X - this.Left;
 			pos = this.PointToScreen(new System.Drawing.Point(0, 0));
-			realHeight	= pos.Y - this.Top;
+			clientOffsetY	= pos.Y - this.Top;
 
 			this.resourceManager			= new System.Resources.ResourceManager("FXMS", System.Reflection.Assembly.GetExecutingAssembly());
 			this.BackgroundImage			= (System.Drawing.Bitmap)this.resourceManager.GetObject("FXMS");
 			// The FXMSM bitmap gives the window its outline. Everything outside the region is
 			// neither drawn nor clicked.
-			this.Region						= Utility.GetMaskRegion((System.Drawing.Bitmap)this.resourceManager.GetObject("FXMSM"), realWidth, realHeight);
+			this.Region						= Utility.GetMaskRegion((System.Drawing.Bitmap)this.resourceManager.GetObject("FXMSM"), clientOffsetX, clientOffsetY);
 			this.Icon						= (System.Drawing.Icon)this.resourceManager.GetObject("FXMS_ICON");
 			// int.MinValue in X means no saved position, so the default position is kept.
 			if(location.X != int.MinValue)
@@ -874,7 +874,7 @@ namespace FXMS
 			if((e == null) || ((e != null) && ((e.Button & System.Windows.Forms.MouseButtons.Left) == System.Windows.Forms.MouseButtons.Left)))
 			{
 				byte				key;
-				ushort				keyMap		= 0x0001;
+				ushort				keyBit		= 0x0001;
 
 				// The Tag is parsed as decimal text, which is why keys A to F carry "10" to "15"
 				// rather than letters. Example: keyC's Tag "12" gives key 12 and bit 0x1000.
@@ -885,11 +885,11 @@ namespace FXMS
 				{
 					if(key == i)
 					{
-						this.keyMap				|= keyMap;
+						this.keyMap				|= keyBit;
 						break;
 					}
 					// After n shifts the mask is 1 << n, so key 3 gives 0x0008.
-					keyMap						<<= 1;
+					keyBit						<<= 1;
 				}
 
 				if(this.HexKeyEvent != null)
@@ -905,7 +905,7 @@ namespace FXMS
 			if((e == null) || ((e != null) && ((e.Button & System.Windows.Forms.MouseButtons.Left) == System.Windows.Forms.MouseButtons.Left)))
 			{
 				byte			key;
-				ushort			keyMap	= 0x0001;
+				ushort			keyBit	= 0x0001;
 
 				// Uses the same Tag parsing and bit walk as buttonHex_MouseDown, so a press and
 				// its release always touch the same bit.
@@ -915,10 +915,10 @@ namespace FXMS
 					if(key == i)
 					{
 						// Clears only this key's bit and leaves any other keys still held set.
-						this.keyMap	&= (ushort)(~keyMap);
+						this.keyMap	&= (ushort)(~keyBit);
 						break;
 					}
-					keyMap	<<= 1;
+					keyBit	<<= 1;
 				}
 			}
 		}
