@@ -793,7 +793,7 @@ namespace FXMS
 		{
 			if((e.Button & System.Windows.Forms.MouseButtons.Left) == System.Windows.Forms.MouseButtons.Left)
 			{
-				if(this.posX != (-1))
+				if(this.posX != int.MinValue)
 				{
 					if(this.mouseOnForm == true)
 					{

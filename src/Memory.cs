@@ -182,7 +182,7 @@ namespace FXMS
 				Fs.Close();
 			}
 
-			for(byte i=0;i<96;i++)
+			for(byte i=0;i<USERMEMSIZE;i++)
 			{
 				// Only the first 96 words are restored, each masked to 4 bits; a shorter array or
 				// a non-hex entry throws before any later word is written.
@@ -196,10 +196,10 @@ namespace FXMS
 		/// <param name="file">出力ファイル名</param>
 		public void Save(string file)
 		{
-			string[] data = new string[96];
+			string[] data = new string[USERMEMSIZE];
 			byte i;
 
-			for(i=0;i<96;i++)
+			for(i=0;i<USERMEMSIZE;i++)
 			{
 				// Single uppercase hex digits, matching the HexNumber parse used by Load.
 				data[i] = memory[i].ToString("X");

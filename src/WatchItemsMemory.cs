@@ -10,7 +10,7 @@ namespace FXMS
 	[DefaultProperty("M50")]
 	public class WatchItemsMemory
 	{
-		private Word[] memory = new Word[16];
+		private Word[] memory = new Word[Memory.DATAMEMSIZE];
 
 		public WatchItemsMemory()
 		{
@@ -19,18 +19,18 @@ namespace FXMS
 		public void SetItems(Memory memory)
 		{
 			// Index i maps to address 80 + i, so memory[0] is address 0x50 and memory[15] is 0x5F.
-			for(int i=0; i<16; i++)
+			for(int i=0; i<Memory.DATAMEMSIZE; i++)
 			{
-				this.memory[i] = (Word)memory[80 + i];
+				this.memory[i] = (Word)memory[Memory.DATAMEMADDR + i];
 			}
 		}
 
 		public void GetItems(Memory memory)
 		{
-			for(int i=0; i<16; i++)
+			for(int i=0; i<Memory.DATAMEMSIZE; i++)
 			{
 				// Writes all sixteen cells back, including ones the user did not change.
-				memory[80 + i] = (byte)this.memory[i];
+				memory[Memory.DATAMEMADDR + i] = (byte)this.memory[i];
 			}
 		}
 

@@ -5,7 +5,7 @@ namespace FXMS
 {
 	/// <summary>
 	/// Register view over fixed memory cells; the bracketed numbers are the decimal addresses each
-	/// field mirrors.
+	/// register field mirrors.
 	/// </summary>
 	[DefaultProperty("Ar")]
 	public class WatchItemsRegister
@@ -18,10 +18,10 @@ namespace FXMS
 		private Word bbr;    // [103];
 		private Word yyr;    // [104];
 		private Word zzr;    // [102];
-		private Bit fr;      // [2];
-		private Address pc;  // [60];
-		private string code; // [112];
-		private string mnemonic; // [109];
+		private Bit fr;
+		private Address pc;
+		private string code;
+		private string mnemonic;
 
 		public WatchItemsRegister()
 		{
@@ -33,14 +33,14 @@ namespace FXMS
 		/// </summary>
 		public void SetItems(Memory memory, byte fr, byte pc)
 		{
-			this.Ar = (Word)memory[111];
-			this.Br = (Word)memory[108];
-			this.Yr = (Word)memory[110];
-			this.Zr = (Word)memory[107];
-			this.A_r = (Word)memory[105];
-			this.B_r = (Word)memory[103];
-			this.Y_r = (Word)memory[104];
-			this.Z_r = (Word)memory[102];
+			this.Ar = (Word)memory[Memory.REGISTER_ADDRESS_A];
+			this.Br = (Word)memory[Memory.REGISTER_ADDRESS_B];
+			this.Yr = (Word)memory[Memory.REGISTER_ADDRESS_Y];
+			this.Zr = (Word)memory[Memory.REGISTER_ADDRESS_Z];
+			this.A_r = (Word)memory[Memory.REGISTER_ADDRESS_AA];
+			this.B_r = (Word)memory[Memory.REGISTER_ADDRESS_BB];
+			this.Y_r = (Word)memory[Memory.REGISTER_ADDRESS_YY];
+			this.Z_r = (Word)memory[Memory.REGISTER_ADDRESS_ZZ];
 			this.fr = (Bit)fr;
 			this.pc = (Address)pc;
 			UpdateMnemonic(memory, fr, pc);
@@ -52,14 +52,14 @@ namespace FXMS
 		/// </summary>
 		public void GetItems(Memory memory, out byte fr, out byte pc)
 		{
-			memory[111] = (byte)this.Ar;
-			memory[108] = (byte)this.Br;
-			memory[110] = (byte)this.Yr;
-			memory[107] = (byte)this.Zr;
-			memory[105] = (byte)this.A_r;
-			memory[103] = (byte)this.B_r;
-			memory[104] = (byte)this.Y_r;
-			memory[102] = (byte)this.Z_r;
+			memory[Memory.REGISTER_ADDRESS_A] = (byte)this.Ar;
+			memory[Memory.REGISTER_ADDRESS_B] = (byte)this.Br;
+			memory[Memory.REGISTER_ADDRESS_Y] = (byte)this.Yr;
+			memory[Memory.REGISTER_ADDRESS_Z] = (byte)this.Zr;
+			memory[Memory.REGISTER_ADDRESS_AA] = (byte)this.A_r;
+			memory[Memory.REGISTER_ADDRESS_BB] = (byte)this.B_r;
+			memory[Memory.REGISTER_ADDRESS_YY] = (byte)this.Y_r;
+			memory[Memory.REGISTER_ADDRESS_ZZ] = (byte)this.Z_r;
 			fr = (byte)this.fr;
 			pc = (byte)this.pc;
 		}
@@ -137,8 +137,8 @@ namespace FXMS
 		#region レジスタ（ポート）
 
 		/// <summary>
-		/// The Japanese descriptions give the hex address, e.g. 6F equals the decimal 111 used in
-		/// SetItems.
+		/// The Japanese descriptions give the hex address, e.g. 6F is Memory.REGISTER_ADDRESS_A,
+		/// decimal 111.
 		/// </summary>
 		[Category("レジスタ")]
 		[Description("Aレジスタ(6F番地)")]

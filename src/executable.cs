@@ -163,7 +163,7 @@ namespace FXMS
 		public override void ResetKeyDown()
 		{
 			// The runMode argument is not used by Start.
-			this.Start(8);
+			this.Start(Controller.RUNMODE_MONITOR);
 			PlaySoundEvent(WaveSound.Type.CLICK);
 		}
 
