@@ -586,8 +586,7 @@ namespace FXMS
 		/// </summary>
 		void OpeAIA()
 		{
-			byte a = this.Ar;
-			int A = a + memory[this.Pc++];
+			int A = this.Ar + memory[this.Pc++];
 			this.Ar = (byte)(A & 0x0f);
 			if((A & 16 ) == 16)
 			{
@@ -618,8 +617,7 @@ namespace FXMS
 		/// </summary>
 		void OpeAIY()
 		{
-			byte y = this.Yr;
-			int Y = y + memory[this.Pc++];
+			int Y = this.Yr + memory[this.Pc++];
 			this.Yr = (byte)(Y & 0x0f);
 
 			if((Y & 16 ) == 16)
@@ -640,11 +638,9 @@ namespace FXMS
 		/// </summary>
 		void OpeCIA()
 		{
-			byte A = this.Ar;
-
 			// Note the inverted sense: the flag is set on mismatch, so a following CAL or JUMP
 			// acts only when values differ.
-			if(A != memory[this.Pc++])
+			if(this.Ar != memory[this.Pc++])
 			{
 				Fr |= 0x01;
 			}
@@ -662,9 +658,7 @@ namespace FXMS
 		/// </summary>
 		void OpeCIY()
 		{
-			byte Y = this.Yr;
-
-			if(Y != memory[this.Pc++])
+			if(this.Yr != memory[this.Pc++])
 			{	
 				Fr |= 0x01;
 			}
@@ -957,7 +951,7 @@ namespace FXMS
 		void SrvTIMR()
 		{
 			// Waits (A+1)×100 ms, so 100 ms for A=0 up to 1600 ms for A=15.
-			Thread.Sleep((int)(this.Ar+1)*100);
+			Thread.Sleep((this.Ar+1)*100);
 			Fr |= 0x01;
 		}
 

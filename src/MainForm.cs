@@ -122,7 +122,6 @@ namespace FXMS
 			// image.
 			System.Drawing.Point	pos = this.PointToScreen(new System.Drawing.Point(0, 0));
 			clientOffsetX	= pos.X - this.Left;
-			pos = this.PointToScreen(new System.Drawing.Point(0, 0));
 			clientOffsetY	= pos.Y - this.Top;
 
 			this.resourceManager			= new System.Resources.ResourceManager("FXMS", System.Reflection.Assembly.GetExecutingAssembly());
@@ -142,7 +141,7 @@ namespace FXMS
 			this.Visible					= true;
 			for(int i = 0; i <= 100; ++i)
 			{
-				this.Opacity = (float)i / (float)100;
+				this.Opacity = i / 100.0;
 			}
 
 			// BinLed。
@@ -650,7 +649,7 @@ namespace FXMS
 			{
 				for(int i = 100; i >= 0; --i)
 				{
-					this.Opacity = (float)i / (float)100;
+					this.Opacity = i / 100.0;
 				}
 			}
 		}

@@ -30,7 +30,7 @@ namespace FXMS
 			for(int i=0; i<Memory.DATAMEMSIZE; i++)
 			{
 				// Writes all sixteen cells back, including ones the user did not change.
-				memory[Memory.DATAMEMADDR + i] = (byte)this.memory[i];
+				memory[Memory.DATAMEMADDR + i] = this.memory[i];
 			}
 		}
 

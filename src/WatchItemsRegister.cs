@@ -52,16 +52,16 @@ namespace FXMS
 		/// </summary>
 		public void GetItems(Memory memory, out byte fr, out byte pc)
 		{
-			memory[Memory.REGISTER_ADDRESS_A] = (byte)this.Ar;
-			memory[Memory.REGISTER_ADDRESS_B] = (byte)this.Br;
-			memory[Memory.REGISTER_ADDRESS_Y] = (byte)this.Yr;
-			memory[Memory.REGISTER_ADDRESS_Z] = (byte)this.Zr;
-			memory[Memory.REGISTER_ADDRESS_AA] = (byte)this.A_r;
-			memory[Memory.REGISTER_ADDRESS_BB] = (byte)this.B_r;
-			memory[Memory.REGISTER_ADDRESS_YY] = (byte)this.Y_r;
-			memory[Memory.REGISTER_ADDRESS_ZZ] = (byte)this.Z_r;
-			fr = (byte)this.fr;
-			pc = (byte)this.pc;
+			memory[Memory.REGISTER_ADDRESS_A] = this.Ar;
+			memory[Memory.REGISTER_ADDRESS_B] = this.Br;
+			memory[Memory.REGISTER_ADDRESS_Y] = this.Yr;
+			memory[Memory.REGISTER_ADDRESS_Z] = this.Zr;
+			memory[Memory.REGISTER_ADDRESS_AA] = this.A_r;
+			memory[Memory.REGISTER_ADDRESS_BB] = this.B_r;
+			memory[Memory.REGISTER_ADDRESS_YY] = this.Y_r;
+			memory[Memory.REGISTER_ADDRESS_ZZ] = this.Z_r;
+			fr = this.fr;
+			pc = this.pc;
 		}
 
 		public void UpdateMnemonic(Memory memory, byte fr, byte pc)
@@ -102,12 +102,12 @@ namespace FXMS
 			case 0xD:
 				// Operands are read from pc+1 and pc+2, e.g. pc 0x10 holding F,3,4 gives code "F 3
 				// 4" and "JUMP <3> <4>".
-				this.code = this.code + " " + memory[(byte)this.pc + 1].ToString("X");
-				this.mnemonic = this.mnemonic + " <" + memory[(byte)this.pc + 1].ToString("X") + ">";
+				this.code = this.code + " " + memory[this.pc + 1].ToString("X");
+				this.mnemonic = this.mnemonic + " <" + memory[this.pc + 1].ToString("X") + ">";
 				break;
 			case 0xE:
-				this.code = this.code + " " + memory[(byte)this.pc + 1].ToString("X");
-				switch(memory[(byte)this.pc + 1])
+				this.code = this.code + " " + memory[this.pc + 1].ToString("X");
+				switch(memory[this.pc + 1])
 				{
 				case 0x0: this.mnemonic += " RSTO"; break;
 				case 0x1: this.mnemonic += " SETR"; break;
@@ -128,8 +128,8 @@ namespace FXMS
 				}
 				break;
 			case 0xF:
-				this.code = this.code + " " + memory[(byte)this.pc + 1].ToString("X") + " " + memory[(byte)this.pc + 2].ToString("X");
-				this.mnemonic = this.mnemonic + " <" + memory[(byte)this.pc + 1].ToString("X") + "> <" + memory[(byte)this.pc + 2].ToString("X") + ">";
+				this.code = this.code + " " + memory[this.pc + 1].ToString("X") + " " + memory[this.pc + 2].ToString("X");
+				this.mnemonic = this.mnemonic + " <" + memory[this.pc + 1].ToString("X") + "> <" + memory[this.pc + 2].ToString("X") + ">";
 				break;
 			}
 		}

@@ -45,13 +45,6 @@ namespace FXMS
 				return false;
 			}
 			
-			try
-			{
-				XmlSerializer x = new XmlSerializer(typeof(Option));
-			}
-			catch
-			{
-			}
 			XmlSerializer xmlser;
 			Option option;
 
@@ -99,14 +92,6 @@ namespace FXMS
 					catch
 					{
 						throw;
-					}
-
-					try
-					{
-						XmlSerializer x = new XmlSerializer(typeof(Option));
-					}
-					catch
-					{
 					}
 
 					try
