@@ -7,8 +7,8 @@ namespace FXMS {
 	/// </summary>
 	public delegate void StopToneDelegate();
 	/// <summary>
-	/// The delegates above this point are used for cross-thread invocation. The game loops run on a
-	/// thread-pool thread started with BeginInvoke, which is not the UI thread.
+	/// StopToneDelegate and the five delegates below are used for cross-thread invocation. The game
+	/// loops run on a thread-pool thread started with BeginInvoke, which is not the UI thread.
 	/// </summary>
 	public delegate void PlayToneDelegate(byte tone);
 	public delegate void PlaySoundDelegate();
